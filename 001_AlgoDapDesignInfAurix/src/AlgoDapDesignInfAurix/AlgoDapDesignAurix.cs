@@ -3,7 +3,7 @@ namespace AlgoDapDesignInfAurix
     using System;
     using System.Threading;
 
-    using AlbeRo.Logger;
+    using DataIO.Logger;
     using ViperExceptions;
 
     using AlgoBase;

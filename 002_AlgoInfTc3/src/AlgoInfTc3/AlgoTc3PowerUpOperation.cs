@@ -6,7 +6,6 @@ using AlgoUtilities;
 using DataIO.Viper.DriverBase;
 using DataIO.Viper.DriverInterface.ControlPanel;
 using DataIO.Viper.DriverInterface.Driver;
-using DataIO.Viper.DriverInterface.Logging;
 using DataIO.Logger;
 using ViperExceptions;
 

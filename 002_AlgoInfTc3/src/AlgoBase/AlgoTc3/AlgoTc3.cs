@@ -7,11 +7,11 @@ namespace AlgoInfTc3
     using AlgoDapDesignInfAurix;
     using AlgoFoundation;
     using AlgoPhy;
-    using AlbeRo.Viper.DriverBase.Driver;
-    using AlbeRo.Viper.DriverInterface.Driver;
-    using AlbeRo.Viper.DriverInterface.MemoryLayout;
+    using DataIO.Viper.DriverBase.Driver;
+    using DataIO.Viper.DriverInterface.Driver;
+    using DataIO.Viper.DriverInterface.MemoryLayout;
     using ViperExceptions;
-    using IParameterGroup = AlbeRo.Viper.DriverInterface.Driver.IParameterGroup;
+    using IParameterGroup = DataIO.Viper.DriverInterface.Driver.IParameterGroup;
 
 
     [Serializable]
@@ -316,7 +316,7 @@ Meaning of some error messages:
                 Pflash5NumOfSectors = Pflash5NumOfSectors,
                 Dflash0NumOfSectors = Dflash0NumOfSectors,
                 Dflash1NumOfSectors = Dflash1NumOfSectors,
-                AlgoDapDesignAurix = new AlgoDapDesignAurix(this.FpgaApi, AlgoDapDesignAurix.AurixGen.Tc3),
+                AlgoDapDesignAurix = new AlgoDapDesignAurix(this.FpgaApi, AlgoDapDesignAurix.AurixGen.Aurix2G),
                 AlgoRef = this
             };
 

@@ -1,6 +1,5 @@
 using AlgoFoundation;
 using System;
-using DataIO.Utilities;
 using System.ComponentModel;
 
 namespace AlgoInfTc3
@@ -27,6 +26,9 @@ namespace AlgoInfTc3
     // Define Tc3StatusCodes
     public enum Tc3StatusCode : UInt32
     {
+        // Status of a DAP request the MicroBlaze finished successfully.
+        DAP_RQ_STAT_SUCCESS = 0,
+
         // Algo status code are the ErrorCode enums defined in ViperExceptions class.
         STATUS_OK = (UInt32)ErrorCodes.ProgOk,
         STATUS_ERASE_FAIL = (UInt32)ErrorCodes.EraseFail,

@@ -6,12 +6,9 @@ using DataIO.Logger;
 using DataIO.Viper.DriverBase;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
-using ViperUtilities;
-using StateMachineExceptions;
 using ViperExceptions;
 using AlgoFoundation;
 using AlgoPhy;
-using DataIO.LumenX.Utilities;
 using System.Text.Json;
 
 namespace AlgoInfTc3
