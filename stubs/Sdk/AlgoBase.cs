@@ -26,10 +26,7 @@ namespace AlgoBase
     {
         public AlgoVersioning(string version)
         {
-            Version = version;
         }
-
-        public string Version { get; }
     }
 
     public class AlgoPerformance

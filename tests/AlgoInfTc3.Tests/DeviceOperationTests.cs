@@ -35,6 +35,7 @@ namespace AlgoInfTc3.Tests
         {
             Assert.Equal(1.25f, _device.Vcc);
             Assert.Equal(3.3f, _device.Vio);
+            Assert.True(_device.MbPrived);
             Assert.True(_device.Pins[TargetConnections.EX10] && _device.Pins[TargetConnections.EX11]);
             Assert.False(_device.Pins[TargetConnections.EX1] || _device.Pins[TargetConnections.EX9] || _device.Pins[TargetConnections.EX17]);
 

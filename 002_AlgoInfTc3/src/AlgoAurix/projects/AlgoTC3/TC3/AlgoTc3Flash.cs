@@ -366,7 +366,7 @@ namespace AlgoInfTc3
             {
                 _currentRegion = region;
                 _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes);
-                _readStartAddress = _startOffset + (uint)_currentRegion.MemoryMapOffset;
+                _readStartAddress = _startOffset;
 
                 // turn off MARGIN 0: to detect ECC err
                 // bring the chip to NORMAL mode after PF reset (in case we stopped before)
