@@ -83,7 +83,7 @@ namespace Stubs
 
         public void MBWriteMemory(uint value, uint address)
         {
-            _mbMemory[(address & 0x1FFF) >> 2] = value;
+            Put(address, value);
             if (address == CommandWord && value != 0 && ByteCode != null)
             {
                 Execute(value);
