@@ -48,6 +48,7 @@ namespace AlgoInfTc3.Tests
 
             Assert.Equal(0u, Word((uint)Pflash1));   // erased by the second job
             Assert.Equal(0x43211234u, Word(0xAF405E00 + 0x1F0));   // every UCB recovered with the unlocked code
+            Assert.Equal(_device.ReadMemory(0xAF405E00, 512), Tc3Helper.CreateUcbWithUnlockedCode(new byte[0]));   // no UCB data: as recovered
             Assert.Equal(0x43211234u, Word((uint)UcbDflashOrig + 0x1F0));   // put in where the data has no confirmation code
             var read = host.Read(new[] { "PFLASH0", "PFLASH0 cached", "DFLASH0", "UCB_DFLASH_ORIG" });
             Assert.Equal(data[Pflash0 + 0x100], read["PFLASH0"].Skip(0x100).Take(1000));

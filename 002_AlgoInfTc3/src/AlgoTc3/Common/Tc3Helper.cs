@@ -160,7 +160,7 @@ namespace AlgoInfTc3
             byte[] copyUcbData = new byte[Tc3Const.UCB_SECTOR_SIZE];
             // Copy orig data to ensure no unwanted data is in this block
             if (origUcbData != null)
-                Array.Copy(origUcbData, copyUcbData, Tc3Const.UCB_SECTOR_SIZE);
+                Array.Copy(origUcbData, copyUcbData, Math.Min(origUcbData.Length, Tc3Const.UCB_SECTOR_SIZE));
             else
                 for (int index = 0; index < copyUcbData.Length; ++index)
                     copyUcbData[index] = 0x00;
