@@ -13,7 +13,7 @@ namespace AlgoDapDesignInfAurix
 
     public class AlgoDapDesignAurix : IMicroBlaze
     {
-        // IMicroBlaze memory buffer
+        // MicroBlaze memory buffer
         public const UInt32 MB_DATA_BUFFER_START_ADDRESS = 0x00000020;
         public const UInt32 MB_DATA_BUFFER_MAX_SIZE_1KB = 0x00000400;
 
@@ -47,7 +47,7 @@ namespace AlgoDapDesignInfAurix
                     return Resources.VDapAurix3;
 
                 default:
-                    throw new ViperException(ErrorCodes.ERR_GENERALERROR, $"MB - Sdk resource not defined for Aurix Gen{this._aurixGen:d}. ");
+                    throw new ViperException(ErrorCodes.ERR_GENERALERROR, $"MB - Sdk resource not defined for Aurix Gen{_aurixGen:d}. ");
             }
         }
 
@@ -245,7 +245,7 @@ namespace AlgoDapDesignInfAurix
             }
 
             // 2nd Handshake
-            _api.MBWriteMemory((UInt32)MbCommands.GET_DEBUG_LOG, MbRegister.MB_COMMAND_WORD);
+            _api.MBWriteMemory(MbCommands.GET_DEBUG_LOG, MbRegister.MB_COMMAND_WORD);
             for (int ct = 0; ct < 10; ct++)
             {
                 status = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
@@ -325,7 +325,7 @@ namespace AlgoDapDesignInfAurix
           
             _api.MBWriteMemory(MbCommands.DISABLE_PROTECTION, MbRegister.MB_COMMAND_WORD);
 
-            Thread.Sleep((int)(10));
+            Thread.Sleep(10);
             var statusWord = MbGetStatusWord(TIMEOUT_100_MSEC, true);
             if (statusWord == 0)
             {
@@ -421,7 +421,7 @@ namespace AlgoDapDesignInfAurix
                 _api.MBWriteMemory(areaStartAddress + filledLen, MbRegister.MB_PARAM_A);
                 _api.MBWriteMemory(len, MbRegister.MB_DATA_LENGTH);
                 _api.MBWriteMemory(MB_DATA_BUFFER_START_ADDRESS, MbRegister.MB_ADDRESS);
-                _api.MBWriteMemory((UInt32)mbCommand, MbRegister.MB_COMMAND_WORD);
+                _api.MBWriteMemory(mbCommand, MbRegister.MB_COMMAND_WORD);
 
                 filledLen += len;
 
