@@ -340,7 +340,7 @@ Meaning of some error messages:
             PreRegionOperationsSet2.Add(new AlgoTc3InitializeDevice(FpgaApi, Tc3Parms, AlgoTc3Data));
 
             // --- Memory Regions ---
-            IDictionary<string, string> numberOfIterationsHexFilesCachedAddress = new Dictionary<string, string>
+            IDictionary<string, string> pflashRegionFeatures = new Dictionary<string, string>
             {
                 {"BlankSpaceOptimizationDisabled", "true"}
             };
@@ -349,10 +349,10 @@ Meaning of some error messages:
             Pflash0_cached = new AlgoTc3Flash(
                 "PFLASH0 cached",
                 0x80000000,
-                Pflash0NumOfSectors * 16384 / 32,
-                32,
+                Pflash0NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                Tc3Const.PFLASH_PAGE_SIZE,
                 0,
-                numberOfIterationsHexFilesCachedAddress,
+                pflashRegionFeatures,
                 FpgaApi,
                 Tc3Parms);
             MemoryRegions.Add(Pflash0_cached);
@@ -362,10 +362,10 @@ Meaning of some error messages:
                 Pflash1_cached = new AlgoTc3Flash(
                     "PFLASH1 cached",
                     0x80300000,        // +3MB
-                    Pflash1NumOfSectors * 16384 / 32,
-                    32,
+                    Pflash1NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash1_cached);
@@ -376,10 +376,10 @@ Meaning of some error messages:
                 Pflash2_cached = new AlgoTc3Flash(
                     "PFLASH2 cached",
                     0x80600000,        // +3MB
-                    Pflash2NumOfSectors * 16384 / 32,
-                    32,
+                    Pflash2NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash2_cached);
@@ -390,10 +390,10 @@ Meaning of some error messages:
                 Pflash3_cached = new AlgoTc3Flash(
                     "PFLASH3 cached",
                     0x80900000,        // +3MB
-                    Pflash3NumOfSectors * 16384 / 32,
-                    32,
+                    Pflash3NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash3_cached);
@@ -404,10 +404,10 @@ Meaning of some error messages:
                 Pflash4_cached = new AlgoTc3Flash(
                     "PFLASH4 cached",
                     0x80C00000,        // +3MB
-                    Pflash4NumOfSectors * 16384 / 32,
-                    32,
+                    Pflash4NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash4_cached);
@@ -417,10 +417,10 @@ Meaning of some error messages:
                 Pflash5_cached = new AlgoTc3Flash(
                     "PFLASH5 cached",
                     0x80F00000,        // +3MB
-                    Pflash5NumOfSectors * 16384 / 32,
-                    32,
+                    Pflash5NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash5_cached);
@@ -430,11 +430,11 @@ Meaning of some error messages:
             // --- PFLASH ---
             Pflash0 = new AlgoTc3Flash(
                 "PFLASH0",
-                0xA0000000,
-                Pflash0NumOfSectors * 16384 / 32,
-                32,
+                Tc3Const.PFLASH0_START_ADDRESS,
+                Pflash0NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                Tc3Const.PFLASH_PAGE_SIZE,
                 0, 
-                numberOfIterationsHexFilesCachedAddress,
+                pflashRegionFeatures,
                 FpgaApi,
                 Tc3Parms);
             MemoryRegions.Add(Pflash0);
@@ -443,11 +443,11 @@ Meaning of some error messages:
             {
                 Pflash1 = new AlgoTc3Flash(
                     "PFLASH1",
-                    0xA0300000,        // +3MB
-                    Pflash1NumOfSectors * 16384 / 32,
-                    32,
+                    Tc3Const.PFLASH1_START_ADDRESS,        // +3MB
+                    Pflash1NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash1);
@@ -457,11 +457,11 @@ Meaning of some error messages:
             {
                 Pflash2 = new AlgoTc3Flash(
                     "PFLASH2",
-                    0xA0600000,        // +3MB
-                    Pflash2NumOfSectors * 16384 / 32,
-                    32,
+                    Tc3Const.PFLASH2_START_ADDRESS,        // +3MB
+                    Pflash2NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash2);
@@ -471,11 +471,11 @@ Meaning of some error messages:
             {
                 Pflash3 = new AlgoTc3Flash(
                     "PFLASH3",
-                    0xA0900000,        // +3MB
-                    Pflash3NumOfSectors * 16384 / 32,
-                    32,
+                    Tc3Const.PFLASH3_START_ADDRESS,        // +3MB
+                    Pflash3NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi, 
                     Tc3Parms);
                 MemoryRegions.Add(Pflash3);
@@ -485,11 +485,11 @@ Meaning of some error messages:
             {
                 Pflash4 = new AlgoTc3Flash(
                     "PFLASH4",
-                    0xA0C00000,        // +3MB
-                    Pflash4NumOfSectors * 16384 / 32,
-                    32,
+                    Tc3Const.PFLASH4_START_ADDRESS,        // +3MB
+                    Pflash4NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash4);
@@ -498,90 +498,90 @@ Meaning of some error messages:
             {
                 Pflash5 = new AlgoTc3Flash(
                     "PFLASH5",
-                    0xA0F00000,        // +3MB
-                    Pflash5NumOfSectors * 16384 / 32,
-                    32,
+                    Tc3Const.PFLASH5_START_ADDRESS,        // +3MB
+                    Pflash5NumOfSectors * Tc3Const.PFLASH_SECTOR_SIZE / Tc3Const.PFLASH_PAGE_SIZE,
+                    Tc3Const.PFLASH_PAGE_SIZE,
                     0,
-                    numberOfIterationsHexFilesCachedAddress,
+                    pflashRegionFeatures,
                     FpgaApi,
                     Tc3Parms);
                 MemoryRegions.Add(Pflash5);
             }
 
             // --- DFLASH ---
-            IDictionary<string, string> numberOfIterationsDflash = new Dictionary<string, string>();
+            IDictionary<string, string> dflashRegionFeatures = new Dictionary<string, string>();
 
             Dflash0 = new AlgoTc3Flash(
                 "DFLASH0",
-                0xAF000000,
-                Dflash0NumOfSectors * 0x1000 / 8,
-                8,
+                Tc3Const.DFLASH0_START_ADDRESS,
+                Dflash0NumOfSectors * Tc3Const.DFLASH_SECTOR_SIZE / Tc3Const.DFLASH_PAGE_SIZE,
+                Tc3Const.DFLASH_PAGE_SIZE,
                 0,
-                numberOfIterationsDflash, 
+                dflashRegionFeatures, 
                 FpgaApi,
                 Tc3Parms);
             MemoryRegions.Add(Dflash0);
 
             Dflash1 = new AlgoTc3Flash(
                 "DFLASH1",
-                0xAFC00000,
-                Dflash1NumOfSectors * 0x1000 / 8,
-                8,
+                Tc3Const.DFLASH1_START_ADDRESS,
+                Dflash1NumOfSectors * Tc3Const.DFLASH_SECTOR_SIZE / Tc3Const.DFLASH_PAGE_SIZE,
+                Tc3Const.DFLASH_PAGE_SIZE,
                 0,
-                numberOfIterationsDflash,
+                dflashRegionFeatures,
                 FpgaApi, 
                 Tc3Parms);
             MemoryRegions.Add(Dflash1);
 
             // --- UCB ---
-            IDictionary<string, string> numberOfIterationsUcb = new Dictionary<string, string>
+            IDictionary<string, string> ucbRegionFeatures = new Dictionary<string, string>
             {
                 {"IsDataAlgoBound", "true"}
             };
 
-            UcbBmhd0Orig = new AlgoTc3Flash("UCB_BMHD0_ORIG", 0xAF400000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd1Orig = new AlgoTc3Flash("UCB_BMHD1_ORIG", 0xAF400200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd2Orig = new AlgoTc3Flash("UCB_BMHD2_ORIG", 0xAF400400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd3Orig = new AlgoTc3Flash("UCB_BMHD3_ORIG", 0xAF400600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd0Copy = new AlgoTc3Flash("UCB_BMHD0_COPY", 0xAF401000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd1Copy = new AlgoTc3Flash("UCB_BMHD1_COPY", 0xAF401200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd2Copy = new AlgoTc3Flash("UCB_BMHD2_COPY", 0xAF401400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbBmhd3Copy = new AlgoTc3Flash("UCB_BMHD3_COPY", 0xAF401600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbPflashOrig = new AlgoTc3Flash("UCB_PFLASH_ORIG", 0xAF402000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbDflashOrig = new AlgoTc3Flash("UCB_DFLASH_ORIG", 0xAF402200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbDbgOrig = new AlgoTc3Flash("UCB_DBG_ORIG", 0xAF402400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmOrig = new AlgoTc3Flash("UCB_HSM_ORIG", 0xAF402600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmCotp0Orig = new AlgoTc3Flash("UCB_HSMCOTP0_ORIG", 0xAF402800, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmCotp1Orig = new AlgoTc3Flash("UCB_HSMCOTP1_ORIG", 0xAF402A00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbEcPrioOrig = new AlgoTc3Flash("UCB_ECPRIO_ORIG", 0xAF402C00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbSwapOrig = new AlgoTc3Flash("UCB_SWAP_ORIG", 0xAF402E00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
+            UcbBmhd0Orig = new AlgoTc3Flash("UCB_BMHD0_ORIG", Tc3Const.UCB_BMHD0_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd1Orig = new AlgoTc3Flash("UCB_BMHD1_ORIG", Tc3Const.UCB_BMHD1_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd2Orig = new AlgoTc3Flash("UCB_BMHD2_ORIG", Tc3Const.UCB_BMHD2_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd3Orig = new AlgoTc3Flash("UCB_BMHD3_ORIG", Tc3Const.UCB_BMHD3_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd0Copy = new AlgoTc3Flash("UCB_BMHD0_COPY", Tc3Const.UCB_BMHD0_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd1Copy = new AlgoTc3Flash("UCB_BMHD1_COPY", Tc3Const.UCB_BMHD1_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd2Copy = new AlgoTc3Flash("UCB_BMHD2_COPY", Tc3Const.UCB_BMHD2_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbBmhd3Copy = new AlgoTc3Flash("UCB_BMHD3_COPY", Tc3Const.UCB_BMHD3_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbPflashOrig = new AlgoTc3Flash("UCB_PFLASH_ORIG", Tc3Const.UCB_PFLASH_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbDflashOrig = new AlgoTc3Flash("UCB_DFLASH_ORIG", Tc3Const.UCB_DFLASH_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbDbgOrig = new AlgoTc3Flash("UCB_DBG_ORIG", Tc3Const.UCB_DBG_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmOrig = new AlgoTc3Flash("UCB_HSM_ORIG", Tc3Const.UCB_HSM_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmCotp0Orig = new AlgoTc3Flash("UCB_HSMCOTP0_ORIG", Tc3Const.UCB_HSMCOTP0_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmCotp1Orig = new AlgoTc3Flash("UCB_HSMCOTP1_ORIG", Tc3Const.UCB_HSMCOTP1_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbEcPrioOrig = new AlgoTc3Flash("UCB_ECPRIO_ORIG", Tc3Const.UCB_ECPRIO_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbSwapOrig = new AlgoTc3Flash("UCB_SWAP_ORIG", Tc3Const.UCB_SWAP_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
 
-            UcbPflashCopy = new AlgoTc3Flash("UCB_PFLASH_COPY", 0xAF403000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbDflashCopy = new AlgoTc3Flash("UCB_DFLASH_COPY", 0xAF403200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbDbgCopy = new AlgoTc3Flash("UCB_DBG_COPY", 0xAF403400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmCopy = new AlgoTc3Flash("UCB_HSM_COPY", 0xAF403600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmCotp0Copy = new AlgoTc3Flash("UCB_HSMCOTP0_COPY", 0xAF403800, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbHsmCotp1Copy = new AlgoTc3Flash("UCB_HSMCOTP1_COPY", 0xAF403A00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbEcPrioCopy = new AlgoTc3Flash("UCB_ECPRIO_COPY", 0xAF403C00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbSwapCopy = new AlgoTc3Flash("UCB_SWAP_COPY", 0xAF403E00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
+            UcbPflashCopy = new AlgoTc3Flash("UCB_PFLASH_COPY", Tc3Const.UCB_PFLASH_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbDflashCopy = new AlgoTc3Flash("UCB_DFLASH_COPY", Tc3Const.UCB_DFLASH_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbDbgCopy = new AlgoTc3Flash("UCB_DBG_COPY", Tc3Const.UCB_DBG_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmCopy = new AlgoTc3Flash("UCB_HSM_COPY", Tc3Const.UCB_HSM_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmCotp0Copy = new AlgoTc3Flash("UCB_HSMCOTP0_COPY", Tc3Const.UCB_HSMCOTP0_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbHsmCotp1Copy = new AlgoTc3Flash("UCB_HSMCOTP1_COPY", Tc3Const.UCB_HSMCOTP1_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbEcPrioCopy = new AlgoTc3Flash("UCB_ECPRIO_COPY", Tc3Const.UCB_ECPRIO_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbSwapCopy = new AlgoTc3Flash("UCB_SWAP_COPY", Tc3Const.UCB_SWAP_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
 
-            UcbOtp0Orig = new AlgoTc3Flash("UCB_OTP0_ORIG", 0xAF404000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp1Orig = new AlgoTc3Flash("UCB_OTP1_ORIG", 0xAF404200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp2Orig = new AlgoTc3Flash("UCB_OTP2_ORIG", 0xAF404400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp3Orig = new AlgoTc3Flash("UCB_OTP3_ORIG", 0xAF404600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp4Orig = new AlgoTc3Flash("UCB_OTP4_ORIG", 0xAF404800, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp5Orig = new AlgoTc3Flash("UCB_OTP5_ORIG", 0xAF404A00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp6Orig = new AlgoTc3Flash("UCB_OTP6_ORIG", 0xAF404C00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp7Orig = new AlgoTc3Flash("UCB_OTP7_ORIG", 0xAF404E00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
+            UcbOtp0Orig = new AlgoTc3Flash("UCB_OTP0_ORIG", Tc3Const.UCB_OTP0_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp1Orig = new AlgoTc3Flash("UCB_OTP1_ORIG", Tc3Const.UCB_OTP1_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp2Orig = new AlgoTc3Flash("UCB_OTP2_ORIG", Tc3Const.UCB_OTP2_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp3Orig = new AlgoTc3Flash("UCB_OTP3_ORIG", Tc3Const.UCB_OTP3_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp4Orig = new AlgoTc3Flash("UCB_OTP4_ORIG", Tc3Const.UCB_OTP4_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp5Orig = new AlgoTc3Flash("UCB_OTP5_ORIG", Tc3Const.UCB_OTP5_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp6Orig = new AlgoTc3Flash("UCB_OTP6_ORIG", Tc3Const.UCB_OTP6_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp7Orig = new AlgoTc3Flash("UCB_OTP7_ORIG", Tc3Const.UCB_OTP7_ORIG_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
 
-            UcbOtp0Copy = new AlgoTc3Flash("UCB_OTP0_COPY", 0xAF405000, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp1Copy = new AlgoTc3Flash("UCB_OTP1_COPY", 0xAF405200, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp2Copy = new AlgoTc3Flash("UCB_OTP2_COPY", 0xAF405400, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp3Copy = new AlgoTc3Flash("UCB_OTP3_COPY", 0xAF405600, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp4Copy = new AlgoTc3Flash("UCB_OTP4_COPY", 0xAF405800, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp5Copy = new AlgoTc3Flash("UCB_OTP5_COPY", 0xAF405A00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp6Copy = new AlgoTc3Flash("UCB_OTP6_COPY", 0xAF405C00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
-            UcbOtp7Copy = new AlgoTc3Flash("UCB_OTP7_COPY", 0xAF405E00, 1, 512, 0, numberOfIterationsUcb, FpgaApi, Tc3Parms);
+            UcbOtp0Copy = new AlgoTc3Flash("UCB_OTP0_COPY", Tc3Const.UCB_OTP0_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp1Copy = new AlgoTc3Flash("UCB_OTP1_COPY", Tc3Const.UCB_OTP1_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp2Copy = new AlgoTc3Flash("UCB_OTP2_COPY", Tc3Const.UCB_OTP2_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp3Copy = new AlgoTc3Flash("UCB_OTP3_COPY", Tc3Const.UCB_OTP3_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp4Copy = new AlgoTc3Flash("UCB_OTP4_COPY", Tc3Const.UCB_OTP4_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp5Copy = new AlgoTc3Flash("UCB_OTP5_COPY", Tc3Const.UCB_OTP5_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp6Copy = new AlgoTc3Flash("UCB_OTP6_COPY", Tc3Const.UCB_OTP6_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
+            UcbOtp7Copy = new AlgoTc3Flash("UCB_OTP7_COPY", Tc3Const.UCB_OTP7_COPY_START_ADDRESS, 1, Tc3Const.UCB_SECTOR_SIZE, 0, ucbRegionFeatures, FpgaApi, Tc3Parms);
 
 
             MemoryRegions.Add(UcbBmhd0Orig);
@@ -684,9 +684,7 @@ Meaning of some error messages:
                 }
                 else
                 {
-                    string errorMessage = "ConstructOperationQueue has been called without a region enabled.";
-
-                    throw new ViperException(ErrorCodes.GenericError, errorMessage);
+                    throw new ViperException(ErrorCodes.GenericError, "ConstructOperationQueue has been called without a region enabled.");
                 }
             }
 
