@@ -47,7 +47,7 @@ namespace AlgoInfTc3
                 dataLen = (uint)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
 
                 Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering BeginWrite (Program): start addr {_startOffset:X}, length {dataLen:X}");
-                if((_startOffset & 0xFFF00000u) == 0xAF400000u)
+                if((_startOffset & Tc3Const.DFLASH_ADDRESS_MASK) == Tc3Const.DFLASH0_UCB_START_ADDRESS)
                 {
                     byte[] ucb;
                     ucb =  Tc3Helper.CheckUcbConfirmationState(slice.Data)
@@ -62,7 +62,7 @@ namespace AlgoInfTc3
                 }
                 else
                 { 
-                    _parms.AlgoDapDesignAurix.StartWriteFlashDma(_startOffset,(uint)dataLen);
+                    _parms.AlgoDapDesignAurix.StartWriteFlashDma(_startOffset,dataLen);
 
                 }
                 Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Leaving BeginWrite (Program): start addr {_startOffset:X}, length {dataLen:X}");
@@ -70,21 +70,21 @@ namespace AlgoInfTc3
 
             public void EndWrite(IMultiSlice slice)
             {
-                uint numOfWords;
-                numOfWords = (uint)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
+                uint dataLen;
+                dataLen = (uint)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
 
-                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering EndWrite (Program) addr {_startOffset:X}, length {numOfWords:X}");
+                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering EndWrite (Program) addr {_startOffset:X}, length {dataLen:X}");
                 /* Check if there is consistency check error */
-                if ((_startOffset & 0xFFF00000u) != 0xAF400000u)
+                if ((_startOffset & Tc3Const.DFLASH_ADDRESS_MASK) != Tc3Const.DFLASH0_UCB_START_ADDRESS)
                 {
                     // function waits until MB busy bit is set to zero
                     uint status = _parms.AlgoDapDesignAurix.MbWaitDma();
                     if (status != (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
                     {
-                        throw new ViperException(ErrorCodes.ALGO_WRITE_FLASH_COMMAND_FAILED, $"DUT {_parms.DutId}: Program Flash failed with error {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}) in address range 0x{_startOffset:X}-0x{_startOffset + numOfWords - 1:X}.");
+                        throw new ViperException(ErrorCodes.ALGO_WRITE_FLASH_COMMAND_FAILED, $"DUT {_parms.DutId}: Program Flash failed with error {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}) in address range 0x{_startOffset:X}-0x{_startOffset + dataLen - 1:X}.");
                     }
                 }
-                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Leaving EndWrite (Program) addr {_startOffset:X}, length {numOfWords:X}");
+                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Leaving EndWrite (Program) addr {_startOffset:X}, length {dataLen:X}");
             }
 
             public void BeginRange(IMemoryRegion region, long startSliceIndex)
@@ -171,7 +171,7 @@ namespace AlgoInfTc3
                 _inputDataLen = (uint)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
                 Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering BeginWrite (Verify): addr {_startOffset:X}, length {_inputDataLen:X}");
 
-                if ((_startOffset & 0xFFF00000u) == 0xAF400000u)
+                if ((_startOffset & Tc3Const.DFLASH_ADDRESS_MASK) == Tc3Const.DFLASH0_UCB_START_ADDRESS)
                 {
                     byte[] ucb;
                     ucb =  Tc3Helper.CheckUcbConfirmationState(slice.Data)
@@ -195,7 +195,7 @@ namespace AlgoInfTc3
             {
                 Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering EndWrite (Verify): addr {_startOffset:X}, length {_inputDataLen:X}");
                 /* Check if there is consistency check error */
-                if((_startOffset & 0xFFF00000u) != 0xAF400000u)
+                if((_startOffset & Tc3Const.DFLASH_ADDRESS_MASK) != Tc3Const.DFLASH0_UCB_START_ADDRESS)
                 {
                     uint status;
                     status = _parms.AlgoDapDesignAurix.MbWaitDma();
@@ -217,14 +217,14 @@ namespace AlgoInfTc3
 
             public void EndRange(int[] rangeCrc)
             {
-               if (_startOffset >= 0xAF000000u)
+               if (_startOffset >= Tc3Const.DFLASH0_START_ADDRESS)
                {
                   return;
                }
 
                if (_parms.MarginVerifySelection == Tc3AlgoFeatureSelection.Enable)
                {
-                  uint programFlashBankNr = ((_startOffset & 0x00F00000u) >> 20) / 3U;
+                  uint programFlashBankNr = ((_startOffset & Tc3Const.PFLASH_BANK_MASK) >> 20) / 3U;
                   MarginVerify(programFlashBankNr, (uint)rangeCrc[0], 0);
                   MarginVerify(programFlashBankNr, (uint)rangeCrc[0], 1);
                }
@@ -237,13 +237,13 @@ namespace AlgoInfTc3
             public void MarginVerify (uint programFlashBankNr, uint expectedCrc, uint marginLevel)
             {
                uint calculatedCrc = 0;
-               uint verifyResult = (marginLevel == 0) ? 0xAA02060Au : 0xAA02050Au;
+               uint marginSetting = (marginLevel == 0) ? Tc3Const.FLASHCON2_VAL_MARGIN_0 : Tc3Const.FLASHCON2_VAL_MARGIN_1;
 
                Logger.Info($"DUT {_parms.DutId}: Verify at MARGIN level {marginLevel}...");
 
                // set margin level 0/1: it will NOT be reset after a pflash read operation, and only can be reset by pflash erase operation.31.5.2
-               uint status = _parms.AlgoDapDesignAurix.WriteMem32((uint)((uint)Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + 0x1108u),
-                                                                   verifyResult);
+               uint status = _parms.AlgoDapDesignAurix.WriteMem32(Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + Tc3Const.FLASHCON2_OFFSET,
+                                                                   marginSetting);
                if (status != (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
                {
                   throw new ViperException(ErrorCodes.ALGO_VERIFY_FLASH_COMMAND_FAILED,
@@ -338,28 +338,28 @@ namespace AlgoInfTc3
             }
             public void Read(IMultiSlice dataSlice)
             {
-                uint numOfWords;
+                uint dataLen;
                 uint status;
-                numOfWords = (uint)(dataSlice.NumberOfSlices * _currentRegion.SliceSizeBytes);
+                dataLen = (uint)(dataSlice.NumberOfSlices * _currentRegion.SliceSizeBytes);
 
-                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering Read: addr {_readStartAddress:X}, length {numOfWords:X}");
-                if ((_readStartAddress & 0xFFF00000u) == 0xAF400000u)
+                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Entering Read: addr {_readStartAddress:X}, length {dataLen:X}");
+                if ((_readStartAddress & Tc3Const.DFLASH_ADDRESS_MASK) == Tc3Const.DFLASH0_UCB_START_ADDRESS)
                 {
-                    status = _parms.AlgoDapDesignAurix.ReadMemoryNoDma(_readStartAddress,numOfWords, dataSlice.Data);
+                    status = _parms.AlgoDapDesignAurix.ReadMemoryNoDma(_readStartAddress,dataLen, dataSlice.Data);
                 }
                 else
                 {
-                    status = _parms.AlgoDapDesignAurix.ReadFlashDma(_readStartAddress, numOfWords, dataSlice.Data);
+                    status = _parms.AlgoDapDesignAurix.ReadFlashDma(_readStartAddress, dataLen, dataSlice.Data);
                 }
 
                 if (status != (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
                 {
                     throw new ViperException(ErrorCodes.ALGO_READ_FLASH_COMMAND_FAILED,
                       $"DUT {_parms.DutId}: Failed reading Flash with error {Enum.GetName(typeof(Tc3StatusCode), status)} " +
-                                                                 $"(0x{status:X}) in address range 0x{_readStartAddress:X}-0x{_readStartAddress + numOfWords - 1:X}.");
+                                                                 $"(0x{status:X}) in address range 0x{_readStartAddress:X}-0x{_readStartAddress + dataLen - 1:X}.");
                 }
 
-                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Leaving Read: addr {_readStartAddress:X}, length {numOfWords:X}");
+                Tc3Helper.WriteDebugLine($"DUT{_parms.DutId}: Leaving Read: addr {_readStartAddress:X}, length {dataLen:X}");
             }
 
             public void BeginRange(IMemoryRegion region, long startSliceIndex)
@@ -370,16 +370,16 @@ namespace AlgoInfTc3
 
                 // turn off MARGIN 0: to detect ECC err
                 // bring the chip to NORMAL mode after PF reset (in case we stopped before)
-                if (_readStartAddress < 0xAF000000u)
+                if (_readStartAddress < Tc3Const.DFLASH0_START_ADDRESS)
                 {
                     // set margin level 0: it will NOT be reset after a pflash read operation, and only can be reset by pflash erase operation.31.5.2
-                    uint programFlashBankNr = ((_readStartAddress & 0x00F00000u) >> 20) / 3U;
-                    uint status = _parms.AlgoDapDesignAurix.WriteMem32((uint)((uint)Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + 0x1104u),
-                                                                                0x02010000u);
+                    uint programFlashBankNr = ((_readStartAddress & Tc3Const.PFLASH_BANK_MASK) >> 20) / 3U;
+                    uint status = _parms.AlgoDapDesignAurix.WriteMem32(Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + Tc3Const.FLASHCON1_OFFSET,
+                                                                                Tc3Const.FLASHCON1_VAL_MASKUECC);
                     if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
                     {
-                       status = _parms.AlgoDapDesignAurix.WriteMem32((uint)((uint)Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + 0x1108u),
-                                                                       0xAA020A05u);
+                       status = _parms.AlgoDapDesignAurix.WriteMem32(Tc3Const.CpuSfrBaseAddress[programFlashBankNr] + Tc3Const.FLASHCON2_OFFSET,
+                                                                       Tc3Const.FLASHCON2_VAL_ECCCORDIS);
                     }
 
                     if (status != (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
