@@ -49,7 +49,7 @@ namespace AlgoInfTc3
             // Re-enable UCB for all Target
             Logger.Info($"DUT {_parms.DutId}: Recover UCBs... ");
             byte[] ucb = Tc3Helper.CreateUcbWithUnlockedCode(null);
-            UInt32 numOfWords;
+            UInt32 numOfSectors;
             UInt32 status;
             foreach(IMemoryRegion region in _parms.AlgoRef.MemoryRegions)
             {
@@ -76,57 +76,57 @@ namespace AlgoInfTc3
             _parms.AlgoRef.PreRegionOperationsSet2[1].Run();
 
             //Start ERASE PFLASH0
-            address = 0xA0000000;
-            numOfWords = _parms.Pflash0NumOfSectors;
-            status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+            address = Tc3Const.PFLASH0_START_ADDRESS;
+            numOfSectors = _parms.Pflash0NumOfSectors;
+            status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
 
             if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS && _parms.Pflash1NumOfSectors != 0)
             {
                 erased = erased + ",1";
 
-                address = 0xA0300000;
-                numOfWords = _parms.Pflash1NumOfSectors;
+                address = Tc3Const.PFLASH1_START_ADDRESS;
+                numOfSectors = _parms.Pflash1NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
             }
             if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS && _parms.Pflash2NumOfSectors != 0)
             {
                 erased = erased + ",2";
 
-                address = 0xA0600000;
-                numOfWords = _parms.Pflash2NumOfSectors;
+                address = Tc3Const.PFLASH2_START_ADDRESS;
+                numOfSectors = _parms.Pflash2NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
             }
 
             if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS && _parms.Pflash3NumOfSectors != 0)
             {
                 erased = erased + ",3";
 
-                address = 0xA0900000;
-                numOfWords = _parms.Pflash3NumOfSectors;
+                address = Tc3Const.PFLASH3_START_ADDRESS;
+                numOfSectors = _parms.Pflash3NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
             }
 
             if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS && _parms.Pflash4NumOfSectors != 0)
             {
                 erased = erased + ",4";
 
-                address = 0xA0C00000;
-                numOfWords = _parms.Pflash4NumOfSectors;
+                address = Tc3Const.PFLASH4_START_ADDRESS;
+                numOfSectors = _parms.Pflash4NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
             }
 
             if (status == (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS && _parms.Pflash5NumOfSectors != 0)
             {
                 erased = erased + ",5";
 
-                address = 0xA0F00000;
-                numOfWords = _parms.Pflash5NumOfSectors;
+                address = Tc3Const.PFLASH5_START_ADDRESS;
+                numOfSectors = _parms.Pflash5NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
             }
 
 
@@ -135,10 +135,10 @@ namespace AlgoInfTc3
             {
                 erased = erased+",DFLASH0";
 
-                address = 0xAF000000;
-                numOfWords = _parms.Dflash0NumOfSectors;
+                address = Tc3Const.DFLASH0_START_ADDRESS;
+                numOfSectors = _parms.Dflash0NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
 
             }
                
@@ -147,17 +147,17 @@ namespace AlgoInfTc3
             {
                 erased = erased+",DFLASH1.";
 
-                address = 0xAFC00000;
-                numOfWords = _parms.Dflash1NumOfSectors;
+                address = Tc3Const.DFLASH1_START_ADDRESS;
+                numOfSectors = _parms.Dflash1NumOfSectors;
 
-                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfWords);
+                status = _parms.AlgoDapDesignAurix.EraseSector(address,numOfSectors);
 
             }
 
             if (status != (uint)Tc3StatusCode.DAP_RQ_STAT_SUCCESS)
             {
                 throw new ViperException(ErrorCodes.ALGO_FLASH_ERASE_COMMAND_FAILED,
-                    $"DUT {_parms.DutId}: Erasing failed with error {Enum.GetName(typeof(Tc3StatusCode),status)} (0x{status:X}) in address range 0x{address:X} - 0x{address + (numOfWords * 16384u) - 1:X}.");
+                    $"DUT {_parms.DutId}: Erasing failed with error {Enum.GetName(typeof(Tc3StatusCode),status)} (0x{status:X}) in address range 0x{address:X} - 0x{address + (numOfSectors * Tc3Const.PFLASH_SECTOR_SIZE) - 1:X}.");
             }
             Logger.Info(erased);
         }
