@@ -1,4 +1,5 @@
 using System;
+using AlgoDapDesignInfAurix;
 
 namespace AlgoInfTc3
 {
@@ -25,8 +26,8 @@ namespace AlgoInfTc3
         public void Init(AlgoTc3 classRef) //initializing data members 
         {
             this.Ref = classRef;
-            InfoBuffer = new byte[1024];
-            Uid = new byte[16];
+            InfoBuffer = new byte[AlgoDapDesignAurix.MB_DATA_BUFFER_MAX_SIZE_1KB];
+            Uid = new byte[Tc3Const.UID_LENGTH];
             Reset();
             IsInitialized = true;
         }
