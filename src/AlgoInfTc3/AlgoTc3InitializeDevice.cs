@@ -50,7 +50,7 @@ namespace AlgoInfTc3
 
 		public void Run()
 		{
-			string tmpStr = "";
+			string lockMessage = "";
 			uint ioinfo = 0u;
 			_deviceData.Reset();
 			uint result = _parms.AlgoDapDesignAurix.InitializeDevice(_parms.DapFrequency, ref ioinfo, _deviceData.InfoBuffer);
@@ -58,13 +58,13 @@ namespace AlgoInfTc3
 			{
 				if (ioinfo != 0)
 				{
-					if ((ioinfo & 0x80u) != 0)
+					if ((ioinfo & Tc3Const.DAP_IOINFO_IF_LCK_MASK) != 0)
 					{
-						tmpStr += " DAP Interface Locked!";
+						lockMessage += " DAP Interface Locked!";
 					}
-					Logger.Info($"DUT {_parms.DutId}: IOINFO=0x{ioinfo:X4}.{tmpStr}");
+					Logger.Info($"DUT {_parms.DutId}: IOINFO=0x{ioinfo:X4}.{lockMessage}");
 				}
-				throw new ViperException(ErrorCodes.BadDut, $"DUT {_parms.DutId}:{tmpStr} Error entering programming mode. Error code {Enum.GetName(typeof(Tc3StatusCode), result)} (0x{result:X}).");
+				throw new ViperException(ErrorCodes.BadDut, $"DUT {_parms.DutId}:{lockMessage} Error entering programming mode. Error code {Enum.GetName(typeof(Tc3StatusCode), result)} (0x{result:X}).");
 			}
 		}
 

@@ -290,9 +290,9 @@ public class AlgoTc3InitializeDeviceWithPwd : IRun, IOperation
     public void Run()
     {
         uint status;
-        string ioinfo = "";
-        uint bootInfo = 0;
-        uint prelaunchInfo = 0;
+        string lockMessage = "";
+        uint ioinfo = 0;
+        uint protStatus = 0;
 
         _deviceData.Reset();
 
@@ -300,71 +300,71 @@ public class AlgoTc3InitializeDeviceWithPwd : IRun, IOperation
         if (DebugPwdRequired)
         {
             // Request programming mode with password
-            status = _parms.AlgoDapDesignAurix.InitializeDeviceWithPassword(_parms.DapFrequency, ref bootInfo, _deviceData.InfoBuffer, DebugPw0, DebugPw1, DebugPw2, DebugPw3, DebugPw4, DebugPw5, DebugPw6, DebugPw7);
+            status = _parms.AlgoDapDesignAurix.InitializeDeviceWithPassword(_parms.DapFrequency, ref ioinfo, _deviceData.InfoBuffer, DebugPw0, DebugPw1, DebugPw2, DebugPw3, DebugPw4, DebugPw5, DebugPw6, DebugPw7);
         }
         else
         {
             // Request programming mode
-            status = _parms.AlgoDapDesignAurix.InitializeDevice(_parms.DapFrequency, ref bootInfo, _deviceData.InfoBuffer);
+            status = _parms.AlgoDapDesignAurix.InitializeDevice(_parms.DapFrequency, ref ioinfo, _deviceData.InfoBuffer);
         }
         if (status != 0)
         {
-            if (bootInfo != 0)
+            if (ioinfo != 0)
             {
-                if (((bootInfo & 0x80)) != 0)
-                    ioinfo += " DAP Interface Locked!";
-                Logger.Info($"DUT {_parms.DutId}: IOINFO=0x{bootInfo:X4}.{ioinfo}");
+                if ((ioinfo & Tc3Const.DAP_IOINFO_IF_LCK_MASK) != 0)
+                    lockMessage += " DAP Interface Locked!";
+                Logger.Info($"DUT {_parms.DutId}: IOINFO=0x{ioinfo:X4}.{lockMessage}");
             }
-            throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}:{ioinfo} Error entering programming mode. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+            throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}:{lockMessage} Error entering programming mode. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
         }
 
         // Unlock UCB_BMHD_ORIG
         if (BmhdPwdRequired)
         {
-            status = _parms.AlgoDapDesignAurix.DisableProtection(0, ref prelaunchInfo, BmhdPw0, BmhdPw1, BmhdPw2, BmhdPw3, BmhdPw4, BmhdPw5, BmhdPw6, BmhdPw7);
+            status = _parms.AlgoDapDesignAurix.DisableProtection(Tc3Const.UCB_BMHD_IDENT_NR, ref protStatus, BmhdPw0, BmhdPw1, BmhdPw2, BmhdPw3, BmhdPw4, BmhdPw5, BmhdPw6, BmhdPw7);
             if (status != 0)
             {
-                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_BMHD. Wrong password may have been entered. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_BMHD. Wrong password may have been entered. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
             }
         }
 
         // Unlock UCB_PFLASH_ORIG
         if (PflashPwdRequired)
         {
-            status = _parms.AlgoDapDesignAurix.DisableProtection(16, ref prelaunchInfo, PflashPw0, PflashPw1, PflashPw2, PflashPw3, PflashPw4, PflashPw5, PflashPw6, PflashPw7);
+            status = _parms.AlgoDapDesignAurix.DisableProtection(Tc3Const.UCB_PFLASH_IDENT_NR, ref protStatus, PflashPw0, PflashPw1, PflashPw2, PflashPw3, PflashPw4, PflashPw5, PflashPw6, PflashPw7);
             if (status != 0)
             {
-                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_PFLASH. Wrong password may have been entered. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_PFLASH. Wrong password may have been entered. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
             }
         }
 
         // Unlock UCB_DFLASH_ORIG
         if (DflashPwdRequired)
         {
-            status = _parms.AlgoDapDesignAurix.DisableProtection(17, ref prelaunchInfo, DflashPw0, DflashPw1, DflashPw2, DflashPw3, DflashPw4, DflashPw5, DflashPw6, DflashPw7);
+            status = _parms.AlgoDapDesignAurix.DisableProtection(Tc3Const.UCB_DFLASH_IDENT_NR, ref protStatus, DflashPw0, DflashPw1, DflashPw2, DflashPw3, DflashPw4, DflashPw5, DflashPw6, DflashPw7);
             if (status != 0)
             {
-                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_DFLASH. Wrong password may have been entered. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_DFLASH. Wrong password may have been entered. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
             }
         } 
 
         // Unlock UCB_SWAP_ORIG
         if (SwapPwdRequired)
         {
-            status = _parms.AlgoDapDesignAurix.DisableProtection(23, ref prelaunchInfo, SwapPw0, SwapPw1, SwapPw2, SwapPw3, SwapPw4, SwapPw5, SwapPw6, SwapPw7);
+            status = _parms.AlgoDapDesignAurix.DisableProtection(Tc3Const.UCB_SWAP_IDENT_NR, ref protStatus, SwapPw0, SwapPw1, SwapPw2, SwapPw3, SwapPw4, SwapPw5, SwapPw6, SwapPw7);
             if (status != 0)
             {
-                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_SWAP. Wrong password may have been entered. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_SWAP. Wrong password may have been entered. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
             }
         }
 
         // Unlock UCB_ECPRIO_ORIG
         if (EcPrioPwdRequired)
         {
-            status = _parms.AlgoDapDesignAurix.DisableProtection(22, ref prelaunchInfo, EcPrioPw0, EcPrioPw1, EcPrioPw2, EcPrioPw3, EcPrioPw4, EcPrioPw5, EcPrioPw6, EcPrioPw7);
+            status = _parms.AlgoDapDesignAurix.DisableProtection(Tc3Const.UCB_ECPRIO_IDENT_NR, ref protStatus, EcPrioPw0, EcPrioPw1, EcPrioPw2, EcPrioPw3, EcPrioPw4, EcPrioPw5, EcPrioPw6, EcPrioPw7);
             if (status != 0)
             {
-                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_ECPRIO. Wrong password may have been entered. Error code {Tc3StatusCode.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
+                throw new ViperException(ErrorCodes.PhyUnknownFailure, $"DUT {_parms.DutId}: DisableProtection command failed for UCB_ECPRIO. Wrong password may have been entered. Error code {Enum.GetName(typeof(Tc3StatusCode), status)} (0x{status:X}).");
             }
         }
     }
