@@ -67,7 +67,7 @@ namespace AlgoInfTc3
                 }
             }
 
-            if (index % 32 != 0)
+            if (sb.Length > 0)
             {
                 Logger.Info(sb.ToString());
             }
